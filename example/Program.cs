@@ -1,7 +1,4 @@
-/*
- * The start: does the mod loader's and the game's part and no more.
- * dotnet run --project example -- [DapMeUp folder] [grab times in seconds ...]
- */
+// The start: does the mod loader's and the game's part and no more (see README).
 using System.Globalization;
 using System.IO;
 using System.Linq;

@@ -30,8 +30,7 @@ namespace BepInEx
     {
         public enum DependencyFlags
         {
-            HardDependency = 1,
-            SoftDependency = 2
+            HardDependency = 1
         }
 
         public BepInDependency(string DependencyGUID, DependencyFlags Flags)
@@ -81,17 +80,17 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
+        private readonly string sourceName;
+
         public ManualLogSource(string sourceName)
         {
-            SourceName = sourceName;
+            this.sourceName = sourceName;
         }
-
-        public string SourceName { get; }
 
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
 
-        private void Log(string level, object data) => Console.WriteLine($"[{level}:{SourceName}] {data}");
+        private void Log(string level, object data) => Console.WriteLine($"[{level}:{sourceName}] {data}");
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine.Networking
     {
         public enum Result
         {
-            InProgress,
             Success,
             DataProcessingError
         }
