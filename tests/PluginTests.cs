@@ -140,9 +140,11 @@ public class PluginTests
         Chainloader.LoadPlugin<DapMeUpPlugin>(DapMeUpFile);
         LoadFix();
         Character.localCharacter = null;
+        Time.RunFrame(6f);
         Grab(0);
 
         Assert.Equal(0, Count("[SFX]"));
+        Assert.Equal(0, Count("Dap failed"));
     }
 
     [Fact]
